@@ -1,0 +1,50 @@
+namespace ElvoZa.ProjectInfo
+{
+    partial class ComputerInfo
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Component Designer generated code
+
+        private void InitializeComponent()
+        {
+            this.ComputerInfo_label = new System.Windows.Forms.Label();
+            this.SuspendLayout();
+            // 
+            // ComputerInfo_label
+            // 
+            this.ComputerInfo_label.AutoSize = true;
+            this.ComputerInfo_label.Font = new System.Drawing.Font("Calibri", 13F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.ComputerInfo_label.Location = new System.Drawing.Point(0, 0);
+            this.ComputerInfo_label.MaximumSize = new System.Drawing.Size(400, 0);
+            this.ComputerInfo_label.Name = "ComputerInfo_label";
+            this.ComputerInfo_label.Size = new System.Drawing.Size(0, 32);
+            this.ComputerInfo_label.TabIndex = 0;
+            // 
+            // ComputerInfo
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(9F, 18F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.BackColor = System.Drawing.Color.DarkSeaGreen;
+            this.Controls.Add(this.ComputerInfo_label);
+            this.Name = "ComputerInfo";
+            this.Size = new System.Drawing.Size(400, 105);
+            this.ResumeLayout(false);
+            this.PerformLayout();
+
+        }
+
+        #endregion
+
+        private System.Windows.Forms.Label ComputerInfo_label;
+    }
+}
