@@ -1,4 +1,4 @@
-using ElvoZaCommomLibrary;
+using AsInstCommomLibrary;
 using System.Collections.Generic;
 using System.Windows.Forms;
 

@@ -86,8 +86,8 @@ namespace ElvoZa.ProjectInfo
             {
                 if (file.Exists)
                 {
-                    string[] outputfile = File.ReadAllLines(@"C:\Windows\" + file);
-                    ComputerInfo_label.Text += (file.ToString().Substring(0, file.ToString().IndexOf(".txt")) + " : ") + Environment.NewLine;
+                    string[] outputfile = File.ReadAllLines(file.FullName);
+                    ComputerInfo_label.Text += (file.Name.Substring(0, file.Name.IndexOf(".txt")) + " : ") + Environment.NewLine;
                     ComputerInfo_label.Text += outputfile[0] + Environment.NewLine;
                 }
             }

@@ -25,7 +25,7 @@ namespace ElvoZa.ProjectInfo
             InitializeComponent();
 
             INIReadHandle INIReader = new INIReadHandle();
-            if (INIReader.SetReadInIPath(Property_Inst.DirPath+"\\"+FilePath.DriverCDProjectInfoName))
+            if (INIReader.SetReadInIPath(Path.Combine(Property_Inst.DirPath, FilePath.DriverCDProjectInfoName)))
                 INIProperty_InfoINI(INIReader);
 
             Property_Inst PrdInst = new Property_Inst();
