@@ -71,7 +71,10 @@ namespace AsInstCommomLibrary
             // A file in the working folder is started by its full path; any other name (cmd.exe)
             // is found as Windows finds it.
             string fileName = Path.Combine(paramete.workingDirectory, paramete.fileName);
-            ProcessStartInfo info = new ProcessStartInfo(File.Exists(fileName) ? fileName : paramete.fileName, paramete.argument)
+            // Mono on Unix splits the argument string by shell rules, where a backslash escapes the
+            // next character; doubled, each backslash reaches the program as written, as on Windows.
+            string argument = Path.DirectorySeparatorChar == '\\' ? paramete.argument : paramete.argument.Replace("\\", "\\\\");
+            ProcessStartInfo info = new ProcessStartInfo(File.Exists(fileName) ? fileName : paramete.fileName, argument)
             {
                 WorkingDirectory = paramete.workingDirectory,
                 UseShellExecute = paramete.admin,
@@ -79,7 +82,7 @@ namespace AsInstCommomLibrary
             };
             if (paramete.admin)
                 info.Verb = "runas";
-            CommonFunc.ShowLogMsg("ProcessHandle", "Execute", "Run : " + info.FileName + " " + info.Arguments, DebugMod, "");
+            CommonFunc.ShowLogMsg("ProcessHandle", "Execute", "Run : " + info.FileName + " " + paramete.argument, DebugMod, "");
             DateTime deadline = DateTime.Now.AddSeconds(paramete.ProcessTimeout);
             HashSet<int> before = new HashSet<int>(Process.GetProcesses().Select(p => p.Id));
             Process process;
