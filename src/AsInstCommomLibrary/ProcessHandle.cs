@@ -34,7 +34,7 @@ namespace AsInstCommomLibrary
             /// </summary>
             public int ProcessTimeout;
             /// <summary>
-            /// Ends the program (and the ones it started) when the timeout runs out.
+            /// Ends the program when the timeout runs out, with waitChild the ones it started too.
             /// </summary>
             public bool KillTimeOut;
             /// <summary>
@@ -102,16 +102,24 @@ namespace AsInstCommomLibrary
                 {
                     CommonFunc.ShowLogMsg("ProcessHandle", "Execute", "Time out : " + info.FileName, DebugMod, "");
                     if (paramete.KillTimeOut)
-                        running.ForEach(p => { try { p.Kill(); } catch (InvalidOperationException) { } });
+                        running.Concat(paramete.waitChild ? Started(before) : new List<Process>()).ToList().ForEach(p => { try { p.Kill(); } catch (Exception) { } });
                     return -1;
                 }
                 Thread.Sleep(100);
                 running = running.Where(p => !p.HasExited).ToList();
                 if (running.Count == 0 && paramete.waitChild)
-                    running = Process.GetProcesses().Where(p => !before.Contains(p.Id) && !Ignored(p)).ToList();
+                    running = Started(before);
             }
             CommonFunc.ShowLogMsg("ProcessHandle", "Execute", "Exit code : " + process.ExitCode, DebugMod, "");
             return process.ExitCode;
+        }
+
+        /// <summary>
+        /// The programs started since the snapshot, less IgnoreProcess and selfFileName.
+        /// </summary>
+        private static List<Process> Started(HashSet<int> before)
+        {
+            return Process.GetProcesses().Where(p => !before.Contains(p.Id) && !Ignored(p)).ToList();
         }
 
         private static bool Ignored(Process process)
