@@ -38,20 +38,21 @@ namespace AsInstCommomLibrary
     }
 
     /// <summary>
-    /// Writes values into an INI file, creating the file, the section or the key as needed.
+    /// Writes values into an INI file, creating its folder, the file, the section or the key as
+    /// needed.
     /// </summary>
     public class INIWriteHandle
     {
-        private readonly string Path;
+        private readonly string FileName;
 
         public INIWriteHandle(string path)
         {
-            Path = path;
+            FileName = path;
         }
 
         public void IniWriteValue(string section, string key, string value)
         {
-            List<string> lines = File.Exists(Path) ? new List<string>(File.ReadAllLines(Path)) : new List<string>();
+            List<string> lines = File.Exists(FileName) ? new List<string>(File.ReadAllLines(FileName)) : new List<string>();
             int index = INIHandle.FindKey(lines.ToArray(), section, key, out int end);
             if (index >= 0)
             {
@@ -66,7 +67,9 @@ namespace AsInstCommomLibrary
                 lines.Add("[" + section + "]");
                 lines.Add(key + "=" + value);
             }
-            File.WriteAllLines(Path, lines);
+            if (Path.GetDirectoryName(FileName) != "")
+                Directory.CreateDirectory(Path.GetDirectoryName(FileName));
+            File.WriteAllLines(FileName, lines);
         }
     }
 
