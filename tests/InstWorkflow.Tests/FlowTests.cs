@@ -10,7 +10,7 @@ namespace InstWorkflow.Tests
     /// </summary>
     public class FlowTests
     {
-        private const string FlowKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\BRIVERIA\InstWorkflow";
+        private const string FlowKey = @"SOFTWARE\BRIVERIA\InstWorkflow";
 
         /// <summary>
         /// Writes the driver CD: AsInst.ini with the given sections, the project and OS INIs, and
@@ -52,7 +52,7 @@ namespace InstWorkflow.Tests
                 Assert.Equal("prep1 50 60 200 prep600", Order(machine));
                 Assert.Contains("[PrintOutput] List 4", machine.Log);
                 Assert.Contains("[SetHighLight] stage : 60", machine.Log);
-                Assert.Null(Registry.GetValue(FlowKey, "Stage", null));
+                Assert.Null(TestMachine.SavedValues(FlowKey));
                 Assert.False(Directory.Exists(Path.Combine(machine.Dir, "Items", "App50")));
             }
         }
@@ -66,8 +66,8 @@ namespace InstWorkflow.Tests
 
                 Assert.NotEqual(1, machine.Run());
                 Assert.True(File.Exists(Path.Combine(machine.Dir, "shutdown.log")));
-                Assert.Equal(4, Registry.GetValue(FlowKey, "RBTFlag", null));
-                Assert.NotNull(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Run", AsInstCommomLibrary.FilePath.RunKeyName, null));
+                Assert.Contains("<value name=\"Stage\"", TestMachine.SavedValues(FlowKey));
+                Assert.Contains("InstWorkflow.exe", TestMachine.SavedValues(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"));
                 Assert.Equal("50", Order(machine));
 
                 Assert.Equal(1, machine.Run());
@@ -152,6 +152,7 @@ namespace InstWorkflow.Tests
                 Assert.Equal(1, machine.Run());
                 Assert.Equal("prep 499", Order(machine));
                 Assert.Contains("Run : cmd.exe /C " + Path.Combine(machine.Dir, "Items", "App499") + "\\setup.sh", machine.Log);
+                Assert.Contains("Run : cmd.exe /C " + Path.Combine(machine.Dir, "SysPrep") + "\\prep.sh", machine.Log);
                 Assert.Equal(new[] { Path.Combine(desktop, "app.lnk") }, Directory.GetFiles(desktop));
                 Assert.False(Directory.Exists(Path.Combine(machine.Dir, @"C:\eSupport\eDriver")));
             }

@@ -69,6 +69,16 @@ namespace InstWorkflow.Tests
             Write(Path.Combine("wmi", className + ".txt"), instances);
         }
 
+        /// <summary>
+        /// The values a started program left under the HKLM key, read from Mono's registry
+        /// folder (this process keeps its own copy of keys it has read); null when the key is gone.
+        /// </summary>
+        public static string SavedValues(string key)
+        {
+            string file = Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"), "LocalMachine", key.ToLowerInvariant().Replace('\\', '/'), "values.xml");
+            return File.Exists(file) ? File.ReadAllText(file) : null;
+        }
+
         public string Log
         {
             get { return File.ReadAllText(Path.Combine(Dir, @"C:\eSupport\Factory\Log", "AsInst.log")); }
