@@ -1,5 +1,7 @@
 using InstClassLibrary;
 using Microsoft.Win32;
+using System;
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -123,6 +125,23 @@ namespace InstWorkflow.Tests
                 Assert.Equal(-2, machine.Run("SERROR : " + ErrorMessage.ErrorAppType));
                 Assert.Equal("60 70", Order(machine));
                 Assert.Contains("[Item 50] HW Incorrect. Run Next.", machine.Log);
+            }
+        }
+
+        [Fact]
+        public void UncleanRestartStopsUnlessIgnored()
+        {
+            using (TestMachine machine = new TestMachine())
+            {
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(machine.Dir, "eventlog"));
+                EventLog.CreateEventSource("Kernel-Power", "System");
+                EventLog.WriteEntry("Kernel-Power", "unclean shutdown", EventLogEntryType.Error, 41);
+                DriverCD(machine, Item(machine, 50, "Type=Component"));
+
+                Assert.Equal(-2, machine.Run("SERROR : " + ErrorMessage.SystemError));
+                machine.Write("AsInst.ini", File.ReadAllText(Path.Combine(machine.Dir, "AsInst.ini")) + "[Driver_CD]\nIgnoreBSOD=1\n");
+                Assert.Equal(1, machine.Run());
+                Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
             }
         }
 
