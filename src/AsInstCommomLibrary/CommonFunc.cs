@@ -90,13 +90,15 @@ namespace AsInstCommomLibrary
         }
 
         /// <summary>
-        /// The error stop: logs the message and shows it in a window that the operator closes,
-        /// before the caller returns and the program ends.
+        /// The error stop: logs the message and shows it in a window; once the operator has closed
+        /// it, the program ends with exit code 0, so nothing after the stop runs.
         /// </summary>
         public static void ShowSERROR(string dirPath, string message)
         {
             ShowLogMsg("CommonFunc", "ShowSERROR", "SERROR : " + message + " (" + dirPath + ")", true, "");
             MessageBox.Show(message, "SERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
+            ShowLogMsg("CommonFunc", "ShowSERROR", "INST Error--------------------------------------", false, "");
+            Environment.Exit(0);
         }
 
         /// <summary>

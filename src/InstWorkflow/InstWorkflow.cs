@@ -65,7 +65,7 @@ namespace InstWorkflow
             ProcessHandle.DebugMod = IP.DebugModFlag;
             ProcessHandle.IgnoreProcess = Property_Inst.LoadIgnoreProcess(Property_Inst.DirPath);
 
-            // Each failed check below shows an error and returns early, so InstResult stays false.
+            // Each failed check below shows an error stop, which ends the program with exit code 0.
             if (!IP.Run_Property_Inst_Check_Exec())
             {
                 CommonFunc.ShowSERROR(Property_Inst.DirPath, ErrorMessage.DriverCDMissing);

@@ -96,7 +96,7 @@ namespace InstWorkflow.Tests
         }
 
         [Fact]
-        public void WrongVersionRetriesThenStopsWithInstallFailed()
+        public void WrongVersionRetriesThenStopsWithInstallFailedAndNothingMoreRuns()
         {
             using (TestMachine machine = new TestMachine())
             {
@@ -105,9 +105,10 @@ namespace InstWorkflow.Tests
                     key.SetValue("DisplayVersion", "1.0");
                 }
                 DriverCD(machine, Item(machine, 50, "Type=Recommended_Application\nVersion=1.0\nVersion_Path=HKEY_LOCAL_MACHINE\\SOFTWARE\\Demo") +
-                    Item(machine, 60, "Type=Recommended_Application\nVersion=2.0\nVersion_Path=HKEY_LOCAL_MACHINE\\SOFTWARE\\Demo"));
+                    Item(machine, 60, "Type=Recommended_Application\nVersion=2.0\nVersion_Path=HKEY_LOCAL_MACHINE\\SOFTWARE\\Demo") +
+                    Item(machine, 70, "Type=Component"));
 
-                Assert.Equal(-2, machine.Run("SERROR : " + ErrorMessage.InstallFailed));
+                Assert.Equal(0, machine.Run("SERROR : " + ErrorMessage.InstallFailed));
                 Assert.Equal("50 60 60 60 60 60 60", Order(machine));
                 Assert.Contains("[Item 60] The version was incorrect.1.0", machine.Log);
             }
@@ -122,7 +123,7 @@ namespace InstWorkflow.Tests
                 DriverCD(machine, Item(machine, 50, "Type=Driver\nHWList=PCI\\VEN_2") + Item(machine, 60, "Type=Driver\nHWList=PCI\\VEN_1\nHWVersionList=1.0") +
                     Item(machine, 70, "Type=Firmware"));
 
-                Assert.Equal(-2, machine.Run("SERROR : " + ErrorMessage.ErrorAppType));
+                Assert.Equal(0, machine.Run("SERROR : " + ErrorMessage.ErrorAppType));
                 Assert.Equal("60 70", Order(machine));
                 Assert.Contains("[Item 50] HW Incorrect. Run Next.", machine.Log);
             }
@@ -138,10 +139,24 @@ namespace InstWorkflow.Tests
                 EventLog.WriteEntry("Kernel-Power", "unclean shutdown", EventLogEntryType.Error, 41);
                 DriverCD(machine, Item(machine, 50, "Type=Component"));
 
-                Assert.Equal(-2, machine.Run("SERROR : " + ErrorMessage.SystemError));
+                Assert.Equal(0, machine.Run("SERROR : " + ErrorMessage.SystemError));
                 machine.Write("AsInst.ini", File.ReadAllText(Path.Combine(machine.Dir, "AsInst.ini")) + "[Driver_CD]\nIgnoreBSOD=1\n");
                 Assert.Equal(1, machine.Run());
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
+            }
+        }
+
+        [Fact]
+        public void FailedClosingPreparationItemStopsTheFlowUnfinished()
+        {
+            using (TestMachine machine = new TestMachine())
+            {
+                machine.Script(Path.Combine("SysPrep", "prep.sh"), "echo prep$1 >> " + machine.Dir + "/order.txt; exit $1");
+                DriverCD(machine, "[SysPrep 605]\nStart=SysPrep\nFilePath=prep.sh\nParam=1\n[SysPrep 606]\nStart=SysPrep\nFilePath=prep.sh\nParam=0\n" + Item(machine, 50, "Type=Component"));
+
+                Assert.Equal(0, machine.Run("SERROR : " + ErrorMessage.OSInstallError));
+                Assert.Equal("50 prep1", Order(machine));
+                Assert.NotNull(TestMachine.SavedValues(FlowKey));
             }
         }
 
@@ -150,7 +165,7 @@ namespace InstWorkflow.Tests
         {
             using (TestMachine machine = new TestMachine())
             {
-                Assert.Equal(-2, machine.Run("SERROR : " + ErrorMessage.DriverCDMissing));
+                Assert.Equal(0, machine.Run("SERROR : " + ErrorMessage.DriverCDMissing));
             }
         }
 

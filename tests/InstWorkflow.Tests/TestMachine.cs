@@ -81,14 +81,18 @@ namespace InstWorkflow.Tests
 
         public string Log
         {
-            get { return File.ReadAllText(Path.Combine(Dir, @"C:\eSupport\Factory\Log", "AsInst.log")); }
+            get
+            {
+                string file = Path.Combine(Dir, @"C:\eSupport\Factory\Log", "AsInst.log");
+                return File.Exists(file) ? File.ReadAllText(file) : "";
+            }
         }
 
         /// <summary>
         /// Starts the built program in Dir as a user does (stubs/ on PATH) and returns its exit
-        /// code; when the log shows stopAt first, the program is ended there and -2 is returned.
+        /// code; once the log shows serror, OK in the error window is clicked, as the operator does.
         /// </summary>
-        public int Run(string stopAt = null, int seconds = 60)
+        public int Run(string serror = null, int seconds = 60)
         {
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory).Where(f => Path.GetFileName(f).StartsWith("InstWorkflow.exe") || Path.GetFileName(f).StartsWith("System.") || f.EndsWith(".so")))
                 File.Copy(file, Path.Combine(Dir, Path.GetFileName(file)), true);
@@ -99,11 +103,8 @@ namespace InstWorkflow.Tests
             {
                 for (int i = 0; i < seconds * 10 && !program.WaitForExit(100); i++)
                 {
-                    if (stopAt != null && File.Exists(Path.Combine(Dir, @"C:\eSupport\Factory\Log", "AsInst.log")) && Log.Contains(stopAt))
-                    {
-                        program.Kill();
-                        return -2;
-                    }
+                    if (serror != null && i % 10 == 9 && Log.Contains(serror))
+                        Process.Start("sh", "-c 'for w in $(xdotool search --name ^SERROR$); do eval $(xdotool getwindowgeometry --shell $w); xdotool mousemove --window $w $((WIDTH/2)) $((HEIGHT-21)) click 1; done'").WaitForExit();
                 }
                 if (!program.HasExited)
                     program.Kill();
