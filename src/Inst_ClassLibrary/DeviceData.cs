@@ -6,7 +6,7 @@ using System.Management;
 namespace Inst_ClassLibrary
 {
     /// <summary>
-    /// The machine's devices and their drivers, read once through WMI.
+    /// The machine's devices and their drivers, read through WMI.
     /// </summary>
     public class DeviceData
     {
@@ -50,11 +50,13 @@ namespace Inst_ClassLibrary
         }
 
         /// <summary>
-        /// True when a device of HWList has a signed driver of the listed version and date (same index; missing or empty entry = any),
+        /// Reads the machine's drivers as they are now (LoadDeviceList), so that one installed since
+        /// the start counts. True when a device of HWList has a signed driver of the listed version and date (same index; missing or empty entry = any),
         /// and, when extensionId is given, a signed device of that extension id exists. flag: 2 wrong driver, 0 not installed.
         /// </summary>
         public bool Driver_CheckDigitalSignature(List<string> HWDateList, List<string> HWVersionList, List<string> HWList, string extensionId, ref int flag, out string version)
         {
+            LoadDeviceList();
             version = "";
             bool found = false;
             bool matched = false;

@@ -115,17 +115,19 @@ namespace InstWorkflow.Tests
         }
 
         [Fact]
-        public void ItemsWithoutTheirHardwareAreSkippedAndAnUnknownTypeStops()
+        public void ItemsWithoutTheirHardwareAreSkippedInstalledDriversAreFoundAndAnUnknownTypeStops()
         {
             using (TestMachine machine = new TestMachine())
             {
                 machine.Wmi("Win32_PnPSignedDriver", "HardWareID=PCI\\VEN_1\nDriverVersion=1.0\nIsSigned=True\n");
-                DriverCD(machine, Item(machine, 50, "Type=Driver\nHWList=PCI\\VEN_2") + Item(machine, 60, "Type=Driver\nHWList=PCI\\VEN_1\nHWVersionList=1.0") +
+                DriverCD(machine, Item(machine, 50, "Type=Driver\nHWList=PCI\\VEN_2") + Item(machine, 60, "Type=Driver\nHWList=PCI\\VEN_1\nHWVersionList=3.1") +
                     Item(machine, 70, "Type=Firmware"));
+                machine.Script(Path.Combine("Items", "App60", "setup.sh"), "echo 60 >> " + machine.Dir + "/order.txt; sed -i s/1.0/3.1/ " + machine.Dir + "/wmi/Win32_PnPSignedDriver.txt");
 
                 Assert.Equal(0, machine.Run("SERROR : " + ErrorMessage.ErrorAppType));
                 Assert.Equal("60 70", Order(machine));
                 Assert.Contains("[Item 50] HW Incorrect. Run Next.", machine.Log);
+                Assert.Contains("[Item 60] Version Correct", machine.Log);
             }
         }
 
