@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Management;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -34,11 +35,12 @@ namespace AsInstCommomLibrary
             /// </summary>
             public int ProcessTimeout;
             /// <summary>
-            /// Ends the program when the timeout runs out, with waitChild the ones it started too.
+            /// Ends the program when the timeout runs out, with waitChild its children too.
             /// </summary>
             public bool KillTimeOut;
             /// <summary>
-            /// Also waits for the programs it started, less IgnoreProcess and selfFileName.
+            /// Also waits for the programs it started and theirs in turn, less IgnoreProcess and
+            /// selfFileName.
             /// </summary>
             public bool waitChild;
             public bool admin;
@@ -84,7 +86,6 @@ namespace AsInstCommomLibrary
                 info.Verb = "runas";
             CommonFunc.ShowLogMsg("ProcessHandle", "Execute", "Run : " + info.FileName + " " + paramete.argument, DebugMod, "");
             DateTime deadline = DateTime.Now.AddSeconds(paramete.ProcessTimeout);
-            HashSet<int> before = new HashSet<int>(Process.GetProcesses().Select(p => p.Id));
             Process process;
             try
             {
@@ -95,45 +96,52 @@ namespace AsInstCommomLibrary
                 CommonFunc.ShowLogMsg("ProcessHandle", "Execute", "Exception. Message : " + e.Message, true, "");
                 return e.NativeErrorCode;
             }
-            List<Process> running = new List<Process> { process };
-            while (running.Count > 0)
+            HashSet<int> family = new HashSet<int> { process.Id };
+            List<int> running;
+            while ((running = Running(process, paramete.waitChild, family)).Count > 0)
             {
                 if (DateTime.Now > deadline)
                 {
                     CommonFunc.ShowLogMsg("ProcessHandle", "Execute", "Time out : " + info.FileName, DebugMod, "");
                     if (paramete.KillTimeOut)
-                        running.Concat(paramete.waitChild ? Started(before) : new List<Process>()).ToList().ForEach(p => { try { p.Kill(); } catch (Exception) { } });
+                        running.ForEach(id => { try { Process.GetProcessById(id).Kill(); } catch (Exception) { } });
                     return -1;
                 }
                 Thread.Sleep(100);
-                running = running.Where(p => !p.HasExited).ToList();
-                if (running.Count == 0 && paramete.waitChild)
-                    running = Started(before);
             }
             CommonFunc.ShowLogMsg("ProcessHandle", "Execute", "Exit code : " + process.ExitCode, DebugMod, "");
             return process.ExitCode;
         }
 
         /// <summary>
-        /// The programs started since the snapshot, less IgnoreProcess and selfFileName.
+        /// The ids of the started program while it runs and, with waitChild, of the programs it
+        /// started and theirs in turn, less IgnoreProcess and selfFileName. Children are found by
+        /// parent process id through WMI; each one seen is kept in family, so that one whose parent
+        /// has already exited still counts.
         /// </summary>
-        private static List<Process> Started(HashSet<int> before)
+        private static List<int> Running(Process process, bool waitChild, HashSet<int> family)
         {
-            return Process.GetProcesses().Where(p => !before.Contains(p.Id) && !Ignored(p)).ToList();
+            List<int> running = new List<int>();
+            if (!process.HasExited)
+                running.Add(process.Id);
+            if (!waitChild)
+                return running;
+            List<ManagementObject> processes = new ManagementObjectSearcher(@"root\CIMV2", "SELECT ProcessId, ParentProcessId, Name FROM Win32_Process").Get().Cast<ManagementObject>().ToList();
+            for (int count = 0; count != family.Count; )
+            {
+                count = family.Count;
+                foreach (ManagementObject mo in processes.Where(mo => family.Contains(Convert.ToInt32(mo["ParentProcessId"])) && !Ignored(Convert.ToString(mo["Name"]))))
+                    family.Add(Convert.ToInt32(mo["ProcessId"]));
+            }
+            running.AddRange(processes.Select(mo => Convert.ToInt32(mo["ProcessId"])).Where(id => id != process.Id && family.Contains(id)));
+            return running;
         }
 
-        private static bool Ignored(Process process)
+        private static bool Ignored(string name)
         {
-            try
-            {
-                string name = process.ProcessName;
-                return process.HasExited || name.Equals(Path.GetFileNameWithoutExtension(selfFileName), StringComparison.OrdinalIgnoreCase) ||
-                    IgnoreProcess.Any(item => Path.GetFileNameWithoutExtension(item).Equals(name, StringComparison.OrdinalIgnoreCase));
-            }
-            catch (InvalidOperationException)
-            {
-                return true;
-            }
+            name = Path.GetFileNameWithoutExtension(name);
+            return name.Equals(Path.GetFileNameWithoutExtension(selfFileName), StringComparison.OrdinalIgnoreCase) ||
+                IgnoreProcess.Any(item => Path.GetFileNameWithoutExtension(item).Equals(name, StringComparison.OrdinalIgnoreCase));
         }
     }
 

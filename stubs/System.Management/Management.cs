@@ -1,5 +1,6 @@
 // Stand-in for System.Management's WMI query classes, used under Mono on non-Windows.
-// Answers WQL queries from the plain-text store in the folder named by env var WMI_STORE.
+// Answers WQL queries from the plain-text store in the folder named by env var WMI_STORE, and
+// Win32_Process from this machine's live process table (/proc).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -63,6 +64,10 @@ namespace System.Management
         private static List<Dictionary<string, object>> ReadStore(string className)
         {
             var instances = new List<Dictionary<string, object>>();
+            if (string.Equals(className, "Win32_Process", StringComparison.OrdinalIgnoreCase))
+            {
+                return ReadProcesses();
+            }
             string dir = Environment.GetEnvironmentVariable("WMI_STORE");
             if (string.IsNullOrEmpty(dir) || !Directory.Exists(dir))
             {
@@ -93,6 +98,40 @@ namespace System.Management
                     instances.Add(current);
                 }
                 current[line.Substring(0, eq).Trim()] = line.Substring(eq + 1).Trim();
+            }
+            return instances;
+        }
+
+        /// <summary>
+        /// The running processes (zombies left out, as they have ended): ProcessId, ParentProcessId
+        /// and Name, the program's file name as the kernel keeps it, from /proc/PID/stat.
+        /// </summary>
+        private static List<Dictionary<string, object>> ReadProcesses()
+        {
+            var instances = new List<Dictionary<string, object>>();
+            foreach (string dir in Directory.GetDirectories("/proc").Where(d => Path.GetFileName(d).All(char.IsDigit)))
+            {
+                string stat;
+                try
+                {
+                    stat = File.ReadAllText(Path.Combine(dir, "stat"));
+                }
+                catch (IOException)
+                {
+                    continue;
+                }
+                // "pid (name) state ppid ...": the name may hold spaces and parentheses.
+                int close = stat.LastIndexOf(')');
+                string[] rest = stat.Substring(close + 2).Split(' ');
+                if (rest[0] == "Z")
+                {
+                    continue;
+                }
+                var instance = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                instance["ProcessId"] = Path.GetFileName(dir);
+                instance["ParentProcessId"] = rest[1];
+                instance["Name"] = stat.Substring(stat.IndexOf('(') + 1, close - stat.IndexOf('(') - 1);
+                instances.Add(instance);
             }
             return instances;
         }

@@ -65,32 +65,45 @@ namespace InstWorkflow.Tests
         }
 
         [Fact]
-        public void TimeoutGivesMinusOneAndKillTimeOutEndsTheProgramAndItsChildren()
+        public void TimeoutGivesMinusOneAndKillTimeOutEndsTheProgramAndItsChildrenOnly()
         {
             using (TestMachine machine = new TestMachine())
             {
                 machine.Script("x.sh", "sh -c \"sleep 2; touch $1.child\" & sleep 2; touch \"$1\"");
                 Assert.Equal(-1, ProcessHandle.StartAndKillTimeOut(machine.Dir, "x.sh", "kept", 1, false, false, false));
+                Process other = Unrelated();
                 Assert.Equal(-1, ProcessHandle.StartAndKillTimeOut(machine.Dir, "x.sh", "killed", 1, true, true, false));
                 System.Threading.Thread.Sleep(1800);
                 Assert.True(File.Exists("kept"));
                 Assert.False(File.Exists("killed"));
                 Assert.False(File.Exists("killed.child"));
+                Assert.False(other.HasExited);
             }
         }
 
+        /// <summary>
+        /// A program that has nothing to do with the install: it starts another, for five
+        /// seconds, while the install runs.
+        /// </summary>
+        private static Process Unrelated()
+        {
+            return Process.Start("sh", "-c \"sleep 0.2; sleep 5; :\"");
+        }
+
         [Fact]
-        public void WaitChildWaitsForBackgroundProgramsButNotIgnoredOnes()
+        public void WaitChildWaitsForTheProgramsChildrenButNotIgnoredOrUnrelatedOnes()
         {
             List<string> old = ProcessHandle.IgnoreProcess;
             try
             {
                 using (TestMachine machine = new TestMachine())
                 {
-                    machine.Script("x.sh", "sleep 2 &");
+                    machine.Script("x.sh", "sleep 2 & sleep 0.5");
+                    Process other = Unrelated();
                     Stopwatch watch = Stopwatch.StartNew();
                     Assert.Equal(0, ProcessHandle.StartAndKillTimeOut(machine.Dir, "x.sh", "", 10, true, false, false));
-                    Assert.True(watch.ElapsedMilliseconds > 1500);
+                    Assert.InRange(watch.ElapsedMilliseconds, 1500, 3500);
+                    Assert.False(other.HasExited);
                     ProcessHandle.IgnoreProcess = new List<string> { "sleep.exe" };
                     watch.Restart();
                     Assert.Equal(0, ProcessHandle.StartAndKillTimeOut(machine.Dir, "x.sh", "", 10, true, false, false));
