@@ -116,8 +116,8 @@ namespace AsInstCommomLibrary
         /// <summary>
         /// The ids of the started program while it runs and, with waitChild, of the programs it
         /// started and theirs in turn, less IgnoreProcess and selfFileName. Children are found by
-        /// parent process id through WMI; each one seen is kept in family, so that one whose parent
-        /// has already exited still counts.
+        /// parent process id through WMI; each one seen is kept in family while it runs, so that one
+        /// whose parent has already exited still counts.
         /// </summary>
         private static List<int> Running(Process process, bool waitChild, HashSet<int> family)
         {
@@ -133,7 +133,10 @@ namespace AsInstCommomLibrary
                 foreach (ManagementObject mo in processes.Where(mo => family.Contains(Convert.ToInt32(mo["ParentProcessId"])) && !Ignored(Convert.ToString(mo["Name"]))))
                     family.Add(Convert.ToInt32(mo["ProcessId"]));
             }
-            running.AddRange(processes.Select(mo => Convert.ToInt32(mo["ProcessId"])).Where(id => id != process.Id && family.Contains(id)));
+            // Ended ones leave family, so that a process id the system gives out again is not taken
+            // for a child.
+            family.IntersectWith(processes.Select(mo => Convert.ToInt32(mo["ProcessId"])));
+            running.AddRange(family.Where(id => id != process.Id));
             return running;
         }
 
