@@ -126,16 +126,16 @@ namespace AsInstCommomLibrary
                 running.Add(process.Id);
             if (!waitChild)
                 return running;
-            List<ManagementObject> processes = new ManagementObjectSearcher(@"root\CIMV2", "SELECT ProcessId, ParentProcessId, Name FROM Win32_Process").Get().Cast<ManagementObject>().ToList();
+            var processes = new ManagementObjectSearcher(@"root\CIMV2", "SELECT ProcessId, ParentProcessId, Name FROM Win32_Process").Get().Cast<ManagementObject>()
+                .Select(mo => new { Id = Convert.ToInt32(mo["ProcessId"]), Parent = Convert.ToInt32(mo["ParentProcessId"]), Name = Convert.ToString(mo["Name"]) }).ToList();
             for (int count = 0; count != family.Count; )
             {
                 count = family.Count;
-                foreach (ManagementObject mo in processes.Where(mo => family.Contains(Convert.ToInt32(mo["ParentProcessId"])) && !Ignored(Convert.ToString(mo["Name"]))))
-                    family.Add(Convert.ToInt32(mo["ProcessId"]));
+                family.UnionWith(processes.Where(p => family.Contains(p.Parent) && !Ignored(p.Name)).Select(p => p.Id).ToList());
             }
             // Ended ones leave family, so that a process id the system gives out again is not taken
             // for a child.
-            family.IntersectWith(processes.Select(mo => Convert.ToInt32(mo["ProcessId"])));
+            family.IntersectWith(processes.Select(p => p.Id));
             running.AddRange(family.Where(id => id != process.Id));
             return running;
         }

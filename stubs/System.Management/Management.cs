@@ -121,7 +121,7 @@ namespace System.Management
                     continue;
                 }
                 // "pid (name) state ppid ...": the name may hold spaces and parentheses.
-                int close = stat.LastIndexOf(')');
+                int open = stat.IndexOf('('), close = stat.LastIndexOf(')');
                 string[] rest = stat.Substring(close + 2).Split(' ');
                 if (rest[0] == "Z")
                 {
@@ -130,7 +130,7 @@ namespace System.Management
                 var instance = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 instance["ProcessId"] = Path.GetFileName(dir);
                 instance["ParentProcessId"] = rest[1];
-                instance["Name"] = stat.Substring(stat.IndexOf('(') + 1, close - stat.IndexOf('(') - 1);
+                instance["Name"] = stat.Substring(open + 1, close - open - 1);
                 instances.Add(instance);
             }
             return instances;
