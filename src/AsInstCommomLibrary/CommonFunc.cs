@@ -98,6 +98,14 @@ namespace AsInstCommomLibrary
             ShowLogMsg("CommonFunc", "ShowSERROR", "SERROR : " + message + " (" + dirPath + ")", true, "");
             MessageBox.Show(message, "SERROR", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
             ShowLogMsg("CommonFunc", "ShowSERROR", "INST Error--------------------------------------", false, "");
+            // Ends on the window's thread, as EXEForm does when the flow is over: under Mono, an
+            // exit from the flow's thread frees drawing objects while the window may still paint,
+            // and the program then sometimes crashed with exit code 255 or 134.
+            Form window = Application.OpenForms.Cast<Form>().FirstOrDefault();
+            if (window != null && window.InvokeRequired)
+            {
+                window.Invoke(new Action(() => Environment.Exit(0)));
+            }
             Environment.Exit(0);
         }
 
