@@ -90,7 +90,8 @@ namespace InstWorkflow.Tests
 
         /// <summary>
         /// Starts the built program in Dir as a user does (stubs/ on PATH) and returns its exit
-        /// code; once the log shows serror, OK in the error window is clicked, as the operator does.
+        /// code; once the log shows serror, the error window is raised (Xvfb has no window manager
+        /// to keep it above the main window) and its OK clicked, as the operator does.
         /// </summary>
         public int Run(string serror = null, int seconds = 60)
         {
@@ -104,7 +105,7 @@ namespace InstWorkflow.Tests
                 for (int i = 0; i < seconds * 10 && !program.WaitForExit(100); i++)
                 {
                     if (serror != null && i % 10 == 9 && Log.Contains(serror))
-                        Process.Start("sh", "-c 'for w in $(xdotool search --name ^SERROR$); do eval $(xdotool getwindowgeometry --shell $w); xdotool mousemove --window $w $((WIDTH/2)) $((HEIGHT-21)) click 1; done'").WaitForExit();
+                        Process.Start("sh", "-c 'for w in $(xdotool search --name ^SERROR$); do eval $(xdotool getwindowgeometry --shell $w); xdotool windowraise $w mousemove --window $w $((WIDTH/2)) $((HEIGHT-21)) click 1; done'").WaitForExit();
                 }
                 if (!program.HasExited)
                     program.Kill();
