@@ -121,8 +121,8 @@ namespace InstClassLibrary
             UninstallDirPath = Path.Combine(InstallDirPath, Read("UninstallDir"));
             Uninstall_Name = Read("Uninstall_Name");
             Uninstall_Param = Read("Uninstall_Param");
-            AsPreCheckPath = Read("AsPreCheckPath").Equals("") ? null : Read("AsPreCheckPath");
-            AsPostCheckPath = Read("AsPostCheckPath").Equals("") ? null : Read("AsPostCheckPath");
+            AsPreCheckPath = INIValue.Or(Read("AsPreCheckPath"), null);
+            AsPostCheckPath = INIValue.Or(Read("AsPostCheckPath"), null);
         }
 
         private string Read(string key)

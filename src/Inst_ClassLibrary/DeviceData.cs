@@ -51,8 +51,9 @@ namespace Inst_ClassLibrary
 
         /// <summary>
         /// Reads the machine's drivers as they are now (LoadDeviceList), so that one installed since
-        /// the start counts. True when a device of HWList has a signed driver of the listed version and date (same index; missing or empty entry = any),
-        /// and, when extensionId is given, a signed device of that extension id exists. flag: 2 wrong driver, 0 not installed.
+        /// the start counts. True when a device of HWList has a signed driver of the listed version
+        /// and date (same index; missing or empty entry = any), and, when extensionId is given, a
+        /// signed device of that extension id exists. flag: 2 wrong driver, 0 not installed.
         /// </summary>
         public bool Driver_CheckDigitalSignature(List<string> HWDateList, List<string> HWVersionList, List<string> HWList, string extensionId, ref int flag, out string version)
         {
