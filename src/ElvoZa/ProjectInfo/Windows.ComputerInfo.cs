@@ -119,18 +119,30 @@ namespace ElvoZa.ProjectInfo
             try
             {
                 string ProcessorName = "";
+                ManagementException error = null;
                 Thread matFinderThread = new Thread(() => {//avoid abnormal tmp file
-                    ManagementObjectSearcher mosSystemDevices = new ManagementObjectSearcher(@"root\CIMV2", @" SELECT Name FROM Win32_Processor");
-                    foreach (ManagementObject moSystemDevice in mosSystemDevices.Get())
+                    try
                     {
-                        if (moSystemDevice["Name"] != null)
+                        ManagementObjectSearcher mosSystemDevices = new ManagementObjectSearcher(@"root\CIMV2", @" SELECT Name FROM Win32_Processor");
+                        foreach (ManagementObject moSystemDevice in mosSystemDevices.Get())
                         {
-                            ProcessorName = moSystemDevice["Name"].ToString();
+                            if (moSystemDevice["Name"] != null)
+                            {
+                                ProcessorName = moSystemDevice["Name"].ToString();
+                            }
                         }
+                    }
+                    catch (ManagementException err)
+                    {
+                        // An exception on this thread would end the process, so it is handed to
+                        // the caller's thread, whose catch below logs it.
+                        error = err;
                     }
                 });
                 matFinderThread.Start();
                 matFinderThread.Join();
+                if (error != null)
+                    throw error;
                 return ProcessorName;
             }
             catch (ManagementException err)
@@ -143,36 +155,46 @@ namespace ElvoZa.ProjectInfo
 
         /// <summary>
         /// Returns one entry per memory module that reports a Capacity. An empty list means no
-        /// module reported one.
+        /// module reported one, or the query failed.
         /// </summary>
         public static List<string> GetMemory_Win32_Processore()
         {
             try
             {
                 List<string> Capacity = new List<string>();
+                ManagementException error = null;
                 Thread matFinderThread = new Thread(() => {//avoid abnormal tmp file
-                    ManagementObjectSearcher mosSystemDevices = new ManagementObjectSearcher(@"root\CIMV2", @" SELECT Capacity FROM Win32_PhysicalMemory");
-                    foreach (ManagementObject moSystemDevice in mosSystemDevices.Get())
+                    try
                     {
-                        if (moSystemDevice["Capacity"] != null)
+                        ManagementObjectSearcher mosSystemDevices = new ManagementObjectSearcher(@"root\CIMV2", @" SELECT Capacity FROM Win32_PhysicalMemory");
+                        foreach (ManagementObject moSystemDevice in mosSystemDevices.Get())
                         {
-                            // Capacity is in bytes and is divided by 1024 three times. For
-                            // example, 8589934592 gives "8G" and 536870912 gives "0.5G".
-                            double tmpCapacity = double.Parse(moSystemDevice["Capacity"].ToString());
-                            tmpCapacity = tmpCapacity / 1024 / 1024 / 1024;
-                            Capacity.Add(tmpCapacity + "G");
+                            if (moSystemDevice["Capacity"] != null)
+                            {
+                                // Capacity is in bytes and is divided by 1024 three times. For
+                                // example, 8589934592 gives "8G" and 536870912 gives "0.5G".
+                                double tmpCapacity = double.Parse(moSystemDevice["Capacity"].ToString());
+                                tmpCapacity = tmpCapacity / 1024 / 1024 / 1024;
+                                Capacity.Add(tmpCapacity + "G");
+                            }
                         }
+                    }
+                    catch (ManagementException err)
+                    {
+                        error = err;
                     }
                 });
                 matFinderThread.Start();
                 matFinderThread.Join();
+                if (error != null)
+                    throw error;
                 return Capacity;
             }
             catch (ManagementException err)
             {
                 AsInstCommomLibrary.CommonFunc.ShowLogMsg("ComputerInfo", "GetMemory_Win32_Processore()",
                     "Exception. Message : " + err.Message, true, "");
-                return null;
+                return new List<string>();
             }
         }
         public static List<string> GetWin32_DiskDrive()
@@ -180,27 +202,37 @@ namespace ElvoZa.ProjectInfo
             try
             {
                 List<string> Capacity = new List<string>();
+                ManagementException error = null;
                 Thread matFinderThread = new Thread(() => {//avoid abnormal tmp file
-                    // Returns one entry per physical drive that reports a Caption, in WMI order.
-                    ManagementObjectSearcher mosSystemDevices = new ManagementObjectSearcher(@"root\CIMV2", @" SELECT Caption FROM Win32_DiskDrive");
-                    foreach (ManagementObject moSystemDevice in mosSystemDevices.Get())
+                    try
                     {
-                        if (moSystemDevice["Caption"] != null)
+                        // Returns one entry per physical drive that reports a Caption, in WMI order.
+                        ManagementObjectSearcher mosSystemDevices = new ManagementObjectSearcher(@"root\CIMV2", @" SELECT Caption FROM Win32_DiskDrive");
+                        foreach (ManagementObject moSystemDevice in mosSystemDevices.Get())
                         {
-                            string tmpDisk = moSystemDevice["Caption"].ToString();
-                            Capacity.Add(tmpDisk);
+                            if (moSystemDevice["Caption"] != null)
+                            {
+                                string tmpDisk = moSystemDevice["Caption"].ToString();
+                                Capacity.Add(tmpDisk);
+                            }
                         }
+                    }
+                    catch (ManagementException err)
+                    {
+                        error = err;
                     }
                 });
                 matFinderThread.Start();
                 matFinderThread.Join();
+                if (error != null)
+                    throw error;
                 return Capacity;
             }
             catch (ManagementException err)
             {
                 AsInstCommomLibrary.CommonFunc.ShowLogMsg("ComputerInfo", "GetWin32_DiskDrive()",
                     "Exception. Message : " + err.Message, true, "");
-                return null;
+                return new List<string>();
             }
         }
     }
