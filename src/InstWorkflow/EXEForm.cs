@@ -63,8 +63,9 @@ namespace InstWorkflow
                 // process exits right after.
                 PrintOutput();
                 PrintOutputLog();
-                // The process exit code is 1 when InstResult is true and 0 otherwise.
-                if (IWF.InstResult)
+                // The process exit code is 1 when InstResult is true and 0 otherwise. IWF stays null
+                // when its constructor threw; the exception is then logged as an error.
+                if (l.Error == null && IWF.InstResult)
                 {
                     AsInstCommomLibrary.CommonFunc.ShowLogMsg("EXEForm", "EXEForm",
                         "INST Completed--------------------------------------", false, "");
@@ -75,6 +76,9 @@ namespace InstWorkflow
                 }
                 else
                 {
+                    if (l.Error != null)
+                        AsInstCommomLibrary.CommonFunc.ShowLogMsg("EXEForm", "EXEForm",
+                            "Exception. Message : " + l.Error.Message, false, "");
                     AsInstCommomLibrary.CommonFunc.ShowLogMsg("EXEForm", "EXEForm",
                         "INST Error--------------------------------------", false, "");
                     Environment.Exit(0);

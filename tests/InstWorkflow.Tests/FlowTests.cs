@@ -163,6 +163,19 @@ namespace InstWorkflow.Tests
         }
 
         [Fact]
+        public void AnExceptionInTheFlowEndsTheProgramWithInstError()
+        {
+            using (TestMachine machine = new TestMachine())
+            {
+                DriverCD(machine, Item(machine, 50, "Type=Component\nWait_Time=0.5") + Item(machine, 60, "Type=Component"));
+
+                Assert.Equal(0, machine.Run(seconds: 20));
+                Assert.Equal("50", Order(machine));
+                Assert.Contains("INST Error", machine.Log);
+            }
+        }
+
+        [Fact]
         public void MissingDriverCDStopsWithTheErrorMessage()
         {
             using (TestMachine machine = new TestMachine())
