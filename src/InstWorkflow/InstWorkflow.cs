@@ -236,14 +236,14 @@ namespace InstWorkflow
         }
 
         /// <summary>
-        /// 0 means a fresh start, so the list is built from 50. Labels are only built for items
-        /// below 200.
+        /// 0 means a fresh start, so the list is built from 50, through item 500, the last that
+        /// RunInstAll runs.
         /// </summary>
         private void LoadingInstallList(int stage)
         {
             if (stage == 0)
                 stage = 50;
-            LoadingInstallList_OutPut(stage, 200);
+            LoadingInstallList_OutPut(stage, 501);
         }
         private void LoadingInstallList_OutPut(int dwStart, int dwEnumEnd)
         {

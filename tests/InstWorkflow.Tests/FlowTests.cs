@@ -52,7 +52,7 @@ namespace InstWorkflow.Tests
 
                 Assert.Equal(1, machine.Run());
                 Assert.Equal("prep1 50 60 200 prep600", Order(machine));
-                Assert.Contains("[PrintOutput] List 4", machine.Log);
+                Assert.Contains("[PrintOutput] List 5", machine.Log);
                 Assert.Contains("[SetHighLight] stage : 60", machine.Log);
                 Assert.Null(TestMachine.SavedValues(FlowKey));
                 Assert.False(Directory.Exists(Path.Combine(machine.Dir, "Items", "App50")));
