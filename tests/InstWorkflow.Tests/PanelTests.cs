@@ -31,6 +31,7 @@ namespace InstWorkflow.Tests
                 machine.Write(@"C:\eSupport\OSInfo.ini", "[Info]\nName=Win11\nVersion=24H2\nEdition=Pro\nLangGroup=JP\n");
                 machine.Write(@"C:\Windows\AsHDIVer.txt", "H1\nH2\n");
                 machine.Write(@"C:\Windows\AsKitVer.txt", "K1\n");
+                machine.Write(@"C:\Windows\AsDCDVer.txt", "");
                 machine.Write(@"C:\Windows/AsCom_Tool_Ver.txt", "T1\n");
                 machine.Wmi("Win32_Processor", "Name=CPU1\n");
                 machine.Wmi("Win32_PhysicalMemory", "Capacity=8589934592\n\nSize=1\n\nCapacity=17179869184\n");

@@ -28,8 +28,7 @@ namespace ElvoZa.ProjectInfo
         /// <summary>
         /// Builds the whole summary once at construction and writes the exact label text to
         /// ComputerInfoFilePath, so the saved file matches the screen. Each version file
-        /// contributes only its first line. A file that exists but is empty makes outputfile[0]
-        /// throw.
+        /// contributes only its first line; a file that exists but is empty gives an empty value.
         /// </summary>
         public ComputerInfo()
         {
@@ -41,22 +40,22 @@ namespace ElvoZa.ProjectInfo
             if (new FileInfo(InstClassLibrary.InstFilePath.AsHDIVer).Exists)
             {
                 string[] outputfile = File.ReadAllLines(InstClassLibrary.InstFilePath.AsHDIVer);
-                AsHDIVer = outputfile[0];
+                AsHDIVer = outputfile.FirstOrDefault();
             }
             if (new FileInfo(@"C:\Windows\AsToolCDVer.txt").Exists)
             {
                 string[] outputfile = File.ReadAllLines(@"C:\Windows\AsToolCDVer.txt");
-                AsToolCDVer = outputfile[0];
+                AsToolCDVer = outputfile.FirstOrDefault();
             }
             if (new FileInfo(@"C:\Windows\AsDCDVer.txt").Exists)
             {
                 string[] outputfile = File.ReadAllLines(@"C:\Windows\AsDCDVer.txt");
-                AsDCDVer = outputfile[0];
+                AsDCDVer = outputfile.FirstOrDefault();
             }
             if (new FileInfo(@"C:\Windows\AsKitVer.txt").Exists)
             {
                 string[] outputfile = File.ReadAllLines(@"C:\Windows\AsKitVer.txt");
-                AsKitVer = outputfile[0];
+                AsKitVer = outputfile.FirstOrDefault();
             }
 
             List<string> CapacityList = GetMemory_Win32_Processore();
@@ -88,7 +87,7 @@ namespace ElvoZa.ProjectInfo
                 {
                     string[] outputfile = File.ReadAllLines(file.FullName);
                     ComputerInfo_label.Text += (file.Name.Substring(0, file.Name.IndexOf(".txt")) + " : ") + Environment.NewLine;
-                    ComputerInfo_label.Text += outputfile[0] + Environment.NewLine;
+                    ComputerInfo_label.Text += outputfile.FirstOrDefault() + Environment.NewLine;
                 }
             }
 
