@@ -39,26 +39,22 @@ namespace ElvoZa.ProjectInfo
                 INIProperty_GetOS(getOSINI);
             if (new FileInfo(InstClassLibrary.InstFilePath.AsHDIVer).Exists)
             {
-                string[] outputfile = File.ReadAllLines(InstClassLibrary.InstFilePath.AsHDIVer);
-                AsHDIVer = outputfile.FirstOrDefault();
+                AsHDIVer = File.ReadAllLines(InstClassLibrary.InstFilePath.AsHDIVer).FirstOrDefault();
             }
             if (new FileInfo(@"C:\Windows\AsToolCDVer.txt").Exists)
             {
-                string[] outputfile = File.ReadAllLines(@"C:\Windows\AsToolCDVer.txt");
-                AsToolCDVer = outputfile.FirstOrDefault();
+                AsToolCDVer = File.ReadAllLines(@"C:\Windows\AsToolCDVer.txt").FirstOrDefault();
             }
             if (new FileInfo(@"C:\Windows\AsDCDVer.txt").Exists)
             {
-                string[] outputfile = File.ReadAllLines(@"C:\Windows\AsDCDVer.txt");
-                AsDCDVer = outputfile.FirstOrDefault();
+                AsDCDVer = File.ReadAllLines(@"C:\Windows\AsDCDVer.txt").FirstOrDefault();
             }
             if (new FileInfo(@"C:\Windows\AsKitVer.txt").Exists)
             {
-                string[] outputfile = File.ReadAllLines(@"C:\Windows\AsKitVer.txt");
-                AsKitVer = outputfile.FirstOrDefault();
+                AsKitVer = File.ReadAllLines(@"C:\Windows\AsKitVer.txt").FirstOrDefault();
             }
 
-            List<string> CapacityList = GetMemory_Win32_Processore();
+            List<string> CapacityList = GetMemory_Win32_PhysicalMemory();
             List<string> DiskList = GetWin32_DiskDrive();
 
 
@@ -85,14 +81,13 @@ namespace ElvoZa.ProjectInfo
             {
                 if (file.Exists)
                 {
-                    string[] outputfile = File.ReadAllLines(file.FullName);
-                    ComputerInfo_label.Text += (file.Name.Substring(0, file.Name.IndexOf(".txt")) + " : ") + Environment.NewLine;
-                    ComputerInfo_label.Text += outputfile.FirstOrDefault() + Environment.NewLine;
+                    ComputerInfo_label.Text += file.Name.Substring(0, file.Name.IndexOf(".txt")) + " : " + Environment.NewLine;
+                    ComputerInfo_label.Text += File.ReadAllLines(file.FullName).FirstOrDefault() + Environment.NewLine;
                 }
             }
 
             ComputerInfo_label.Text += "[Hardware Information]" + Environment.NewLine;
-            ComputerInfo_label.Text += "CPU : " + GetProcessorName_Win32_Processore() + Environment.NewLine;
+            ComputerInfo_label.Text += "CPU : " + GetProcessorName_Win32_Processor() + Environment.NewLine;
             for (int i = 0; i < CapacityList.Count; i++)
                 ComputerInfo_label.Text += "Memory " + (i + 1) + ". Capacity : " + CapacityList[i] + Environment.NewLine;
             for (int b = 0; b < DiskList.Count; b++)
@@ -113,13 +108,13 @@ namespace ElvoZa.ProjectInfo
         /// finishes. With several processors, the last non-null Name wins. If none has a Name, the
         /// result is "".
         /// </summary>
-        public static string GetProcessorName_Win32_Processore()
+        public static string GetProcessorName_Win32_Processor()
         {
             try
             {
                 string ProcessorName = "";
                 ManagementException error = null;
-                Thread matFinderThread = new Thread(() => {//avoid abnormal tmp file
+                Thread queryThread = new Thread(() => {//avoid abnormal tmp file
                     try
                     {
                         ManagementObjectSearcher mosSystemDevices = new ManagementObjectSearcher(@"root\CIMV2", @" SELECT Name FROM Win32_Processor");
@@ -138,15 +133,15 @@ namespace ElvoZa.ProjectInfo
                         error = err;
                     }
                 });
-                matFinderThread.Start();
-                matFinderThread.Join();
+                queryThread.Start();
+                queryThread.Join();
                 if (error != null)
                     throw error;
                 return ProcessorName;
             }
             catch (ManagementException err)
             {
-                AsInstCommomLibrary.CommonFunc.ShowLogMsg("ComputerInfo", "GetProcessorName_Win32_Processore()",
+                AsInstCommomLibrary.CommonFunc.ShowLogMsg("ComputerInfo", "GetProcessorName_Win32_Processor()",
                     "Exception. Message : " + err.Message, true, "");
                 return "";
             }
@@ -156,13 +151,13 @@ namespace ElvoZa.ProjectInfo
         /// Returns one entry per memory module that reports a Capacity. An empty list means no
         /// module reported one, or the query failed.
         /// </summary>
-        public static List<string> GetMemory_Win32_Processore()
+        public static List<string> GetMemory_Win32_PhysicalMemory()
         {
             try
             {
                 List<string> Capacity = new List<string>();
                 ManagementException error = null;
-                Thread matFinderThread = new Thread(() => {//avoid abnormal tmp file
+                Thread queryThread = new Thread(() => {//avoid abnormal tmp file
                     try
                     {
                         ManagementObjectSearcher mosSystemDevices = new ManagementObjectSearcher(@"root\CIMV2", @" SELECT Capacity FROM Win32_PhysicalMemory");
@@ -172,9 +167,8 @@ namespace ElvoZa.ProjectInfo
                             {
                                 // Capacity is in bytes and is divided by 1024 three times. For
                                 // example, 8589934592 gives "8G" and 536870912 gives "0.5G".
-                                double tmpCapacity = double.Parse(moSystemDevice["Capacity"].ToString());
-                                tmpCapacity = tmpCapacity / 1024 / 1024 / 1024;
-                                Capacity.Add(tmpCapacity + "G");
+                                double capacity = double.Parse(moSystemDevice["Capacity"].ToString()) / 1024 / 1024 / 1024;
+                                Capacity.Add(capacity + "G");
                             }
                         }
                     }
@@ -183,15 +177,15 @@ namespace ElvoZa.ProjectInfo
                         error = err;
                     }
                 });
-                matFinderThread.Start();
-                matFinderThread.Join();
+                queryThread.Start();
+                queryThread.Join();
                 if (error != null)
                     throw error;
                 return Capacity;
             }
             catch (ManagementException err)
             {
-                AsInstCommomLibrary.CommonFunc.ShowLogMsg("ComputerInfo", "GetMemory_Win32_Processore()",
+                AsInstCommomLibrary.CommonFunc.ShowLogMsg("ComputerInfo", "GetMemory_Win32_PhysicalMemory()",
                     "Exception. Message : " + err.Message, true, "");
                 return new List<string>();
             }
@@ -200,9 +194,9 @@ namespace ElvoZa.ProjectInfo
         {
             try
             {
-                List<string> Capacity = new List<string>();
+                List<string> Disks = new List<string>();
                 ManagementException error = null;
-                Thread matFinderThread = new Thread(() => {//avoid abnormal tmp file
+                Thread queryThread = new Thread(() => {//avoid abnormal tmp file
                     try
                     {
                         // Returns one entry per physical drive that reports a Caption, in WMI order.
@@ -211,8 +205,7 @@ namespace ElvoZa.ProjectInfo
                         {
                             if (moSystemDevice["Caption"] != null)
                             {
-                                string tmpDisk = moSystemDevice["Caption"].ToString();
-                                Capacity.Add(tmpDisk);
+                                Disks.Add(moSystemDevice["Caption"].ToString());
                             }
                         }
                     }
@@ -221,11 +214,11 @@ namespace ElvoZa.ProjectInfo
                         error = err;
                     }
                 });
-                matFinderThread.Start();
-                matFinderThread.Join();
+                queryThread.Start();
+                queryThread.Join();
                 if (error != null)
                     throw error;
-                return Capacity;
+                return Disks;
             }
             catch (ManagementException err)
             {
