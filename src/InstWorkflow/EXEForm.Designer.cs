@@ -31,7 +31,7 @@ namespace InstWorkflow
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(EXEForm));
             this.timer_Inst = new System.Windows.Forms.Timer(this.components);
-            this.textBox_Output = new System.Windows.Forms.Label();
+            this.label_Output = new System.Windows.Forms.Label();
             this.panel_Output = new System.Windows.Forms.Panel();
             this.Installing_Panel = new System.Windows.Forms.Panel();
             this.panel_Output.SuspendLayout();
@@ -43,14 +43,14 @@ namespace InstWorkflow
             this.timer_Inst.Enabled = true;
             this.timer_Inst.Tick += new System.EventHandler(this.timer_Inst_Tick);
             // 
-            // textBox_Output
+            // label_Output
             // 
-            this.textBox_Output.AutoSize = true;
-            this.textBox_Output.Font = new System.Drawing.Font("Calibri", 14F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.textBox_Output.Location = new System.Drawing.Point(14, 9);
-            this.textBox_Output.Name = "textBox_Output";
-            this.textBox_Output.Size = new System.Drawing.Size(0, 29);
-            this.textBox_Output.TabIndex = 0;
+            this.label_Output.AutoSize = true;
+            this.label_Output.Font = new System.Drawing.Font("Calibri", 14F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.label_Output.Location = new System.Drawing.Point(14, 9);
+            this.label_Output.Name = "label_Output";
+            this.label_Output.Size = new System.Drawing.Size(0, 29);
+            this.label_Output.TabIndex = 0;
             // 
             // panel_Output
             // 
@@ -68,7 +68,7 @@ namespace InstWorkflow
             // 
             this.Installing_Panel.AutoScroll = true;
             this.Installing_Panel.BackColor = System.Drawing.SystemColors.ActiveBorder;
-            this.Installing_Panel.Controls.Add(this.textBox_Output);
+            this.Installing_Panel.Controls.Add(this.label_Output);
             this.Installing_Panel.Location = new System.Drawing.Point(320, 167);
             this.Installing_Panel.Margin = new System.Windows.Forms.Padding(4);
             this.Installing_Panel.Name = "Installing_Panel";
@@ -103,7 +103,7 @@ namespace InstWorkflow
 
         private System.Windows.Forms.Timer timer_Inst;
 
-        private System.Windows.Forms.Label textBox_Output;
+        private System.Windows.Forms.Label label_Output;
 
         private System.Windows.Forms.Panel panel_Output;
         private System.Windows.Forms.Panel Installing_Panel;

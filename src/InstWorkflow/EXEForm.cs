@@ -46,7 +46,7 @@ namespace InstWorkflow
             // The worker is started after controls exist on the UI thread, so ProgressChanged and
             // RunWorkerCompleted are raised on that thread and may touch controls.
             backgroundWorker.ProgressChanged += BackgroundWorker_ProgressChanged;
-            backgroundWorker.DoWork += (e, l) =>
+            backgroundWorker.DoWork += (sender, args) =>
             {
                 timer_Inst.Start();
                 AsInstCommomLibrary.CommonFunc.ShowLogMsg("EXEForm", "EXEForm",
@@ -57,7 +57,7 @@ namespace InstWorkflow
                 // hears about it only through ReportProgress.
                 IWF = new InstWorkflow(backgroundWorker.ReportProgress);
             };
-            backgroundWorker.RunWorkerCompleted += (e, l) =>
+            backgroundWorker.RunWorkerCompleted += (sender, args) =>
             {
                 // Flushes any pending list, highlight and log text one last time, because the
                 // process exits right after.
@@ -65,7 +65,7 @@ namespace InstWorkflow
                 PrintOutputLog();
                 // The process exit code is 1 when InstResult is true and 0 otherwise. IWF stays null
                 // when its constructor threw; the exception is then logged as an error.
-                if (l.Error == null && IWF.InstResult)
+                if (args.Error == null && IWF.InstResult)
                 {
                     AsInstCommomLibrary.CommonFunc.ShowLogMsg("EXEForm", "EXEForm",
                         "INST Completed--------------------------------------", false, "");
@@ -76,9 +76,9 @@ namespace InstWorkflow
                 }
                 else
                 {
-                    if (l.Error != null)
+                    if (args.Error != null)
                         AsInstCommomLibrary.CommonFunc.ShowLogMsg("EXEForm", "EXEForm",
-                            "Exception. Message : " + l.Error.Message, false, "");
+                            "Exception. Message : " + args.Error.Message, false, "");
                     AsInstCommomLibrary.CommonFunc.ShowLogMsg("EXEForm", "EXEForm",
                         "INST Error--------------------------------------", false, "");
                     Environment.Exit(0);
@@ -130,7 +130,7 @@ namespace InstWorkflow
                 // highlighted.
                 if (HighLightControl.Stage != 0)
                 {
-                    InstallList_Panel.SetHighLight((HighLightControl.Stage));
+                    InstallList_Panel.SetHighLight(HighLightControl.Stage);
                 }
 
             }
@@ -143,7 +143,7 @@ namespace InstWorkflow
 
         private void PrintOutputLog()
         {
-            textBox_Output.Text += AsInstCommomLibrary.CommonFunc.LogMsg;
+            label_Output.Text += AsInstCommomLibrary.CommonFunc.LogMsg;
         }
 
         /// <summary>
