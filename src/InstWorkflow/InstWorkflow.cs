@@ -120,7 +120,6 @@ namespace InstWorkflow
             #endregion
 
             #region SERROR Check
-            int errorid;
             // A memory dump left from a crash stops the flow unless Driver_CD.ini asks to ignore
             // it.
             if (!DCDIP.bIgnoreBSOD && InstFunction.MemoryDMPExist())
@@ -129,7 +128,7 @@ namespace InstWorkflow
                 CommonFunc.ShowSERROR(Property_Inst.DirPath, ErrorMessage.SystemError);
                 return;
             }
-            errorid = 41;
+            int errorid = 41;
             // ExceptionReboot returning false for this id stops the flow in the same way, with the
             // same ignore switch.
             if (!DCDIP.bIgnoreBSOD && !CommonFunc.ExceptionReboot(errorid.ToString()))
@@ -164,11 +163,10 @@ namespace InstWorkflow
                 RunSysPrep(0, 45);
             }
             CommonFunc.ShowLogMsg("InstWorkflow", "InstWorkflow", "Executing Install Action", true, "");
-            int dwBeginNum;
             // StageFlag holds the item to resume at. 0 means nothing has run yet, so install items
             // start at 50.
-            dwBeginNum = FP.StageFlag;
-            if (FP.StageFlag == 0)
+            int dwBeginNum = FP.StageFlag;
+            if (FP.FirstRun)
                 dwBeginNum = 50;
             // Commercial mode stops at item 498, sets the Finished flag and reboots. The other
             // mode runs up to 500, then the closing preparation items 600 to 610, and then clears
@@ -357,7 +355,7 @@ namespace InstWorkflow
         {
             CommonFunc.ShowLogMsg("InstWorkflow", "Run_Inst_Additional_Check_then_Exit", "[Item " + SINIP.StageNumber + "] Run_Inst_Additional_Check_then_Exit Executing", true, "");
             // A pnputil.exe left in the item's install folder is removed before the checks run.
-            CommonFunc.DeleteFileInFolder(Path.Combine(SINIP.InstallFilePath, "pnputil.exe").ToString());
+            CommonFunc.DeleteFileInFolder(Path.Combine(SINIP.InstallFilePath, "pnputil.exe"));
             if (SINIP.INI_HDIGroup != null && !SINIP.INI_HDIGroup.Equals(""))
             {
                 // HDIGroup is a comma-separated list. The item runs only when an entry matches the
@@ -368,22 +366,22 @@ namespace InstWorkflow
                     return false;
                 }
             }
-            if (!(SINIP.Run_INIStage_AsChkExit_Exec()))
+            if (!SINIP.Run_INIStage_AsChkExit_Exec())
             {
                 CommonFunc.ShowLogMsg("InstWorkflow", "Run_Inst_Additional_Check_then_Exit", "[Item " + SINIP.StageNumber + "] AsChkExit Exist. Run Next.", true, "");
                 return false;
             }
-            if (!(SINIP.Run_INIStage_AsChkRun_Exec()))
+            if (!SINIP.Run_INIStage_AsChkRun_Exec())
             {
                 CommonFunc.ShowLogMsg("InstWorkflow", "Run_Inst_Additional_Check_then_Exit", "[Item " + SINIP.StageNumber + "] AsChkRun Exist. Run Next.", true, "");
                 return false;
             }
-            if (!(SINIP.Run_INIStage_HWCheckRun_Exec(g_clsDevice)))
+            if (!SINIP.Run_INIStage_HWCheckRun_Exec(g_clsDevice))
             {
                 CommonFunc.ShowLogMsg("InstWorkflow", "Run_Inst_Additional_Check_then_Exit", "[Item " + SINIP.StageNumber + "] HW Incorrect. Run Next.", true, "");
                 return false;
             }
-            if (!(SINIP.Run_INIStage_MoreCheckIfRun_Exec()))
+            if (!SINIP.Run_INIStage_MoreCheckIfRun_Exec())
             {
                 CommonFunc.ShowLogMsg("InstWorkflow", "Run_Inst_Additional_Check_then_Exit", "[Item " + SINIP.StageNumber + "] More Check If Run return value incorrect. Run Next.", true, "");
                 return false;
@@ -688,7 +686,7 @@ namespace InstWorkflow
             }
             else
             {
-                if (SINIP.StageNumber != 499)
+                if (!SINIP.Stage499Flag)
                 {
                     CommonFunc.ShowLogMsg("InstWorkflow", "RunInstAll_Exec_CheckVersion", "[Item " + SINIP.StageNumber + "] Version Correct. It was been installed online.", true, "");
                 }
