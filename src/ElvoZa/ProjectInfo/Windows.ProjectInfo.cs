@@ -28,8 +28,7 @@ namespace ElvoZa.ProjectInfo
             if (INIReader.SetReadInIPath(Path.Combine(Property_Inst.DirPath, FilePath.DriverCDProjectInfoName)))
                 INIProperty_InfoINI(INIReader);
 
-            Property_Inst PrdInst = new Property_Inst();
-            Project = PrdInst.ModelName;
+            Project = new Property_Inst().ModelName;
 
             ProjectInfo_label.Text += "[Project Information]" + Environment.NewLine;
             ProjectInfo_label.Text += "Project : " + Project + Environment.NewLine;
